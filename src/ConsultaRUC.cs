@@ -189,6 +189,8 @@ namespace Utilitarios
       EnSUNAT consultaRUC = new EnSUNAT();
       int tipoRespuesta = 2;
       string urlPadre;
+      // Dirección del sitio de la SUNAT, configurable con la variable de entorno SUNAT_URL
+      string urlSunat = Environment.GetEnvironmentVariable("SUNAT_URL") ?? "https://e-consultaruc.sunat.gob.pe";
       string strMensaje = "";
       string strRUC = pRUC;
       if (string.IsNullOrWhiteSpace(strRUC))
@@ -219,7 +221,7 @@ namespace Utilitarios
                                                SecurityProtocolType.Tls12;
         // Ingreso a la página padre
         await Task.Delay(100);
-        urlPadre = "https://e-consultaruc.sunat.gob.pe/cl-ti-itmrconsruc/jcrS00Alias";
+        urlPadre = urlSunat + "/cl-ti-itmrconsruc/jcrS00Alias";
         HttpResponseMessage httpRespuesta = await httpPadre.GetAsync(new Uri(urlPadre));
 
         try
@@ -247,7 +249,7 @@ namespace Utilitarios
             formContentNROTIPODOC.Add(new KeyValuePair<string, string>("search3", ""));
             formContentNROTIPODOC.Add(new KeyValuePair<string, string>("codigo", ""));
             FormUrlEncodedContent content2 = new FormUrlEncodedContent(formContentNROTIPODOC);
-            urlPadre = "https://e-consultaruc.sunat.gob.pe/cl-ti-itmrconsruc/jcrS00Alias";
+            urlPadre = urlSunat + "/cl-ti-itmrconsruc/jcrS00Alias";
             HttpResponseMessage httpRespuestaRandom = await httpPadre.PostAsync(urlPadre, content2);
 
             try
@@ -333,6 +335,8 @@ namespace Utilitarios
 
       stopwatch.Stop();
 
+      consultaRUC.TipoRespuesta = tipoRespuesta;
+      consultaRUC.MensajeRespuesta = strMensaje;
       return consultaRUC;
     }
   }
