@@ -208,7 +208,7 @@ namespace Utilitarios
       HttpClient httpPadre = new HttpClient(handler);
       try
       {
-        httpPadre.DefaultRequestHeaders.Add("Host", "e-consultaruc.sunat.gob.pe");
+        httpPadre.DefaultRequestHeaders.Add("Host", new Uri(urlSunat).Authority);
         httpPadre.DefaultRequestHeaders.Add("sec-ch-ua", " \" Not A;Brand\";v=\"99\", \"Chromium\";v=\"90\", \"Google Chrome\";v=\"90\"");
         httpPadre.DefaultRequestHeaders.Add("sec-ch-ua-mobile", "?0");
         httpPadre.DefaultRequestHeaders.Add("Sec-Fetch-Dest", "document");
@@ -230,7 +230,7 @@ namespace Utilitarios
           {
             await Task.Delay(100);
             httpPadre.DefaultRequestHeaders.Remove("Sec-Fetch-Site");
-            httpPadre.DefaultRequestHeaders.Add("Origin", "https://e-consultaruc.sunat.gob.pe");
+            httpPadre.DefaultRequestHeaders.Add("Origin", new Uri(urlSunat).GetLeftPart(UriPartial.Authority));
             httpPadre.DefaultRequestHeaders.Add("Referer", urlPadre);
             httpPadre.DefaultRequestHeaders.Add("Sec-Fetch-Site", "same-origin");
             // La página posiblemente requiera 2 veces para realizar la consulta

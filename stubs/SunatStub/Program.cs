@@ -39,7 +39,10 @@ namespace SunatStub
       // Número random de cada sesión
       ConcurrentDictionary<string, string> sesiones = new ConcurrentDictionary<string, string>();
 
-      WebApplication app = WebApplication.CreateBuilder().Build();
+      WebApplicationBuilder builder = WebApplication.CreateBuilder();
+      // Como el sitio real, solo atiende pedidos dirigidos a su propio host
+      builder.Configuration["AllowedHosts"] = new Uri(url).Host;
+      WebApplication app = builder.Build();
       app.Urls.Add(url);
       app.MapGet(Ruta, (HttpContext contexto) =>
       {
@@ -51,6 +54,10 @@ namespace SunatStub
       });
       app.MapPost(Ruta, async (HttpContext contexto) =>
       {
+        if (contexto.Request.Headers.Origin != contexto.Request.Scheme + "://" + contexto.Request.Host)
+        {
+          return Results.StatusCode(403);
+        }
         IFormCollection formulario = await contexto.Request.ReadFormAsync();
         string sesion = contexto.Request.Cookies[CookieSesion] ?? "";
         string html;
