@@ -234,18 +234,18 @@ namespace Utilitarios
             httpPadre.DefaultRequestHeaders.Add("Referer", urlPadre);
             httpPadre.DefaultRequestHeaders.Add("Sec-Fetch-Site", "same-origin");
             // La página posiblemente requiera 2 veces para realizar la consulta
-            string responseString = "12345678";
+            string strNroDocumento = "12345678";
             List<KeyValuePair<string, string>> formContentNROTIPODOC = new List<KeyValuePair<string, string>>();
             formContentNROTIPODOC.Add(new KeyValuePair<string, string>("accion", "consPorTipdoc"));
             formContentNROTIPODOC.Add(new KeyValuePair<string, string>("razSoc", ""));
             formContentNROTIPODOC.Add(new KeyValuePair<string, string>("nroRuc", ""));
-            formContentNROTIPODOC.Add(new KeyValuePair<string, string>("nrodoc", responseString));
+            formContentNROTIPODOC.Add(new KeyValuePair<string, string>("nrodoc", strNroDocumento));
             formContentNROTIPODOC.Add(new KeyValuePair<string, string>("contexto", "ti-it"));
             formContentNROTIPODOC.Add(new KeyValuePair<string, string>("modo", "1"));
             formContentNROTIPODOC.Add(new KeyValuePair<string, string>("search1", ""));
             formContentNROTIPODOC.Add(new KeyValuePair<string, string>("rbtnTipo", "2"));
             formContentNROTIPODOC.Add(new KeyValuePair<string, string>("tipdoc", "1"));
-            formContentNROTIPODOC.Add(new KeyValuePair<string, string>("search2", responseString));
+            formContentNROTIPODOC.Add(new KeyValuePair<string, string>("search2", strNroDocumento));
             formContentNROTIPODOC.Add(new KeyValuePair<string, string>("search3", ""));
             formContentNROTIPODOC.Add(new KeyValuePair<string, string>("codigo", ""));
             FormUrlEncodedContent content2 = new FormUrlEncodedContent(formContentNROTIPODOC);
