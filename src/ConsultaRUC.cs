@@ -274,18 +274,18 @@ namespace Utilitarios
                 while ((intContar < intContarMaximo) && statuscode == HttpStatusCode.Unauthorized)
                 {
                   FormUrlEncodedContent content = new FormUrlEncodedContent(formContent);
-                  using (var valores = await httpPadre.PostAsync(urlPadre, content))
+                  using (var httpRespuestaRUC = await httpPadre.PostAsync(urlPadre, content))
                   {
-                    statuscode = valores.StatusCode;
-                    if (!valores.IsSuccessStatusCode)
+                    statuscode = httpRespuestaRUC.StatusCode;
+                    if (!httpRespuestaRUC.IsSuccessStatusCode)
                     {
-                      strMensaje = await valores.Content.ReadAsStringAsync();
+                      strMensaje = await httpRespuestaRUC.Content.ReadAsStringAsync();
                       strMensaje = string.Format("Ocurrió un inconveniente al consultar los datos del RUC {0}.\r\nDetalle:{1}",
                                                  strRUC, strMensaje);
                     }
                     else
                     {
-                      strTodo = await valores.Content.ReadAsStringAsync();
+                      strTodo = await httpRespuestaRUC.Content.ReadAsStringAsync();
                       strTodo = WebUtility.HtmlDecode(strTodo);
                       consultaRUC = ObtenerDatos(strTodo);
 
